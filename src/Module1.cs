@@ -33,11 +33,12 @@ internal partial class Module1
 	[FixedAddressValueType]
 	internal static uint __exit_list_size_app_domain;
 
+	// void** rather than a pointer to delegate*<void>: Mono cannot compile code that names such a type.
 	[FixedAddressValueType]
-	internal unsafe static delegate*<void>* __onexitbegin_app_domain;
+	internal unsafe static void** __onexitbegin_app_domain;
 
 	[FixedAddressValueType]
-	internal unsafe static delegate*<void>* __onexitend_app_domain;
+	internal unsafe static void** __onexitend_app_domain;
 
 	[FixedAddressValueType]
 	internal unsafe static void* lockHandle;
@@ -60,8 +61,11 @@ internal partial class Module1
 	[DllImport("KERNEL32.dll", CallingConvention = CallingConvention.StdCall)]
 	public static extern void Sleep(uint p0);
 
-	[DllImport("MSVCR90.dll", CallingConvention = CallingConvention.Cdecl)]
-	public static extern void ka(string p0, Exception p1);
+	/// <summary>Reports a failed stage: p0 is its message, p1 what it threw.</summary>
+	public static void ka(string p0, Exception p1)
+	{
+		throw new Exception(p0, p1);
+	}
 
 	[DllImport("MSVCR90.dll", CallingConvention = CallingConvention.Cdecl)]
 	public static extern void ka(string p0);
@@ -69,11 +73,17 @@ internal partial class Module1
 	[DllImport("mscoree.dll", CallingConvention = CallingConvention.Cdecl)]
 	public static extern void kb();
 
-	[DllImport("MSVCR90.dll", CallingConvention = CallingConvention.Cdecl)]
-	public static extern void kc(Exception p0, Exception p1);
+	/// <summary>Reports a failure of Cleanup (p1) that came on top of the stage's own (p0).</summary>
+	public static void kc(Exception p0, Exception p1)
+	{
+		throw new AggregateException("The C++ module failed to clean up after a failed load.\n", Array.FindAll(new Exception[] { p0, p1 }, e => e != null));
+	}
 
-	[DllImport("msvcr90.dll", CallingConvention = CallingConvention.Cdecl)]
-	public static extern void kd(EventHandler p0);
+	public static void kd(EventHandler p0)
+	{
+		AppDomain.CurrentDomain.DomainUnload += p0;
+		AppDomain.CurrentDomain.ProcessExit += p0;
+	}
 
 	[DllImport("msvcr90.dll", CallingConvention = CallingConvention.Cdecl)]
 	public static extern void _cexit();
@@ -721,7 +731,7 @@ internal partial class Module1
 		if (EnsureLock())
 		{
 			IntPtr intPtr = Marshal.AllocHGlobal(128);
-			cp = (delegate*<void>*)_encode_pointer(intPtr.ToPointer());
+			cp = (void**)_encode_pointer(intPtr.ToPointer());
 			cq = cp;
 			co = 32u;
 			result = 1;
@@ -739,7 +749,7 @@ internal partial class Module1
 		if (EnsureLock())
 		{
 			IntPtr intPtr = Marshal.AllocHGlobal(128);
-			__onexitbegin_app_domain = (delegate*<void>*)_encode_pointer(intPtr.ToPointer());
+			__onexitbegin_app_domain = (void**)_encode_pointer(intPtr.ToPointer());
 			__onexitend_app_domain = __onexitbegin_app_domain;
 			__exit_list_size_app_domain = 32u;
 		}
@@ -804,7 +814,7 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// On 272 (WM_INITDIALOG) it sets icon resource 102 as the class icon (-34 is GCL_HICON). The
+	/// On 272 (WM_INITDIALOG) it sets icon resource 102 as the class icon (-34 is GCL_HICONSM). The
 	/// change applies to every window of that class, not just this dialog. The dialog ends on any
 	/// message it receives, with the low word of wParam as its result.
 	/// </summary>
