@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 
@@ -33,7 +34,7 @@ internal partial class Module1
 
 	internal unsafe static readonly WNDPROC cursorWndProc = CursorWndProc;
 
-	private static readonly Dictionary<string, System.IntPtr> literals = new Dictionary<string, System.IntPtr>();
+	private static readonly Dictionary<string, IntPtr> literals = new Dictionary<string, IntPtr>();
 
 	[DllImport("USER32.dll", CallingConvention = CallingConvention.StdCall)]
 	public unsafe static extern int SendMessageA(HWND__* p0, uint p1, uint p2, void* p3);
@@ -56,7 +57,7 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static sbyte* Ansi(string text)
 	{
-		if (!literals.TryGetValue(text, out System.IntPtr copy))
+		if (!literals.TryGetValue(text, out IntPtr copy))
 		{
 			copy = Marshal.StringToHGlobalAnsi(text);
 			literals[text] = copy;

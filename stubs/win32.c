@@ -152,6 +152,7 @@ static void notify(HANDLE h, unsigned m, unsigned w, intptr_t l)
 static int tab_proc(HANDLE h, unsigned m, unsigned w, intptr_t l)
 {
 	Obj *tab = obj(h, WINDOW);
+	int item = (int)(l & 0xFFFF);
 	NMHDR *nmhdr;
 	switch (m) {
 	case TCM_INSERTITEMA:
@@ -162,9 +163,9 @@ static int tab_proc(HANDLE h, unsigned m, unsigned w, intptr_t l)
 	case TCM_GETCURSEL:
 		return tab->count ? tab->cursel : -1;
 	case WM_LBUTTONDOWN: /* a click on the item at x (the low word of lParam) */
-		if ((int)(l & 0xFFFF) >= tab->count || (int)(l & 0xFFFF) == tab->cursel)
+		if (item >= tab->count || item == tab->cursel)
 			return 0;
-		tab->cursel = (int)(l & 0xFFFF);
+		tab->cursel = item;
 		say("tab select %d", tab->cursel);
 		nmhdr = (NMHDR *)low_page();
 		nmhdr->hwndFrom = h;
@@ -551,21 +552,26 @@ int EndDialog(HANDLE h, int result)
 	return 1;
 }
 
+/* An icon or cursor resource (name is its id) is loaded once and shared, as Windows does. */
+static HANDLE load(int kind, const char *name)
+{
+	HANDLE h;
+	for (size_t i = 0; i < sizeof objs / sizeof *objs; i++)
+		if (objs[i].kind == kind && objs[i].res == (int)(intptr_t)name)
+			return (HANDLE)i + 1;
+	h = new_obj(kind);
+	obj(h, kind)->res = (int)(intptr_t)name;
+	return h;
+}
+
 HANDLE LoadIconA(HANDLE instance, const char *name)
 {
-	HANDLE h = new_obj(ICON);
-	obj(h, ICON)->res = (int)(intptr_t)name;
-	return h;
+	return load(ICON, name);
 }
 
 HANDLE LoadCursorA(HANDLE instance, const char *name)
 {
-	for (size_t i = 0; i < sizeof objs / sizeof *objs; i++)
-		if (objs[i].kind == CURSOR && objs[i].res == (int)(intptr_t)name)
-			return (HANDLE)i + 1;
-	HANDLE h = new_obj(CURSOR);
-	obj(h, CURSOR)->res = (int)(intptr_t)name;
-	return h;
+	return load(CURSOR, name);
 }
 
 HANDLE SetCursor(HANDLE h)
