@@ -61,28 +61,28 @@ internal partial class Module1
 	[DllImport("KERNEL32.dll", CallingConvention = CallingConvention.StdCall)]
 	public static extern void Sleep(uint p0);
 
-	/// <summary>Reports a failed stage: p0 is its message, p1 what it threw.</summary>
-	public static void ka(string p0, Exception p1)
+	/// <summary>Reports a failed stage with its message and what it threw.</summary>
+	public static void ThrowModuleLoadException(string errorMessage, Exception innerException)
 	{
-		throw new Exception(p0, p1);
+		throw new Exception(errorMessage, innerException);
 	}
 
 	[DllImport("MSVCR90.dll", CallingConvention = CallingConvention.Cdecl)]
-	public static extern void ka(string p0);
+	public static extern void ThrowModuleLoadException(string p0);
 
 	[DllImport("mscoree.dll", CallingConvention = CallingConvention.Cdecl)]
 	public static extern void kb();
 
-	/// <summary>Reports a failure of Cleanup (p1) that came on top of the stage's own (p0).</summary>
-	public static void kc(Exception p0, Exception p1)
+	/// <summary>Reports a failure of Cleanup that came on top of the stage's own.</summary>
+	public static void ThrowNestedModuleLoadException(Exception innerException, Exception nestedException)
 	{
-		throw new AggregateException("The C++ module failed to clean up after a failed load.\n", Array.FindAll(new Exception[] { p0, p1 }, e => e != null));
+		throw new AggregateException("The C++ module failed to clean up after a failed load.\n", Array.FindAll(new Exception[] { innerException, nestedException }, e => e != null));
 	}
 
-	public static void kd(EventHandler p0)
+	public static void RegisterModuleUninitializer(EventHandler handler)
 	{
-		AppDomain.CurrentDomain.DomainUnload += p0;
-		AppDomain.CurrentDomain.ProcessExit += p0;
+		AppDomain.CurrentDomain.DomainUnload += handler;
+		AppDomain.CurrentDomain.ProcessExit += handler;
 	}
 
 	[DllImport("msvcr90.dll", CallingConvention = CallingConvention.Cdecl)]
@@ -465,7 +465,7 @@ internal partial class Module1
 	internal unsafe static void RegisterUnloadHandler(b.LanguageSupport* t)
 	{
 		GcRootSet((d*)t, "The C++ module failed to load during registration for the unload events.\n");
-		kd((EventHandler)OnDomainUnload);
+		RegisterModuleUninitializer((EventHandler)OnDomainUnload);
 	}
 
 	internal static void CallAppExitCallbacks()
@@ -516,8 +516,8 @@ internal partial class Module1
 	internal unsafe static void Cleanup(b.LanguageSupport* t, Exception innerException)
 	{
 		// Undoes the increment made in Initialize when initialization fails. Any exception thrown
-		// during cleanup is reported together with the original failure through kc rather than
-		// replacing it.
+		// during cleanup is reported together with the original failure through
+		// ThrowNestedModuleLoadException rather than replacing it.
 		try
 		{
 			int num = ((Interlocked.Decrement(ref ch) == 0) ? 1 : 0);
@@ -529,11 +529,11 @@ internal partial class Module1
 		}
 		catch (Exception ex)
 		{
-			kc(innerException, ex);
+			ThrowNestedModuleLoadException(innerException, ex);
 		}
 		catch
 		{
-			kc(innerException, null);
+			ThrowNestedModuleLoadException(innerException, null);
 		}
 	}
 
@@ -569,7 +569,7 @@ internal partial class Module1
 			}
 			// The message stored in the GC root describes the stage that failed. It is read back
 			// here so the report names that stage.
-			ka(GcRootGet((d*)t), ex);
+			ThrowModuleLoadException(GcRootGet((d*)t), ex);
 		}
 		catch
 		{
@@ -577,7 +577,7 @@ internal partial class Module1
 			{
 				Cleanup(t, null);
 			}
-			ka(GcRootGet((d*)t), null);
+			ThrowModuleLoadException(GcRootGet((d*)t), null);
 		}
 	}
 
