@@ -8,22 +8,22 @@ using System.Runtime.InteropServices;
 /// </summary>
 internal partial class Module1
 {
-	/// <summary>Count of initialized module instances.</summary>
-	internal static int ch;
+	/// <summary>Count of the app domains in which the module is initialized.</summary>
+	internal static int domainCount;
 
-	/// <summary>Per-process initialized, native initialized, native initialized by this module.</summary>
-	internal static bool ce;
+	internal static bool initializedPerProcess;
 
-	internal static bool cg;
+	internal static bool initializedNative;
 
-	internal static bool ck;
+	/// <summary>Set when this module started the C runtime, so that its unload shuts it down.</summary>
+	internal static bool startedCRuntime;
 
 	/// <summary>The per-process exit list's begin and end (both encoded) and size.</summary>
-	internal unsafe static void** cp;
+	internal unsafe static void** __onexitbegin_m;
 
-	internal unsafe static void** cq;
+	internal unsafe static void** __onexitend_m;
 
-	internal static uint co;
+	internal static uint __exit_list_size;
 
 	internal static uint __native_dllmain_reason = uint.MaxValue;
 
@@ -46,7 +46,7 @@ internal partial class Module1
 		return WinMain((HINSTANCE__*)Marshal.GetHINSTANCE(typeof(Module1).Module), null, null, 10);
 	}
 
-	internal unsafe static void ik(b.LanguageSupport* t)
+	internal unsafe static void InitializeStages(b.LanguageSupport* t)
 	{
 		if (InitializationNeeded())
 		{
@@ -58,46 +58,46 @@ internal partial class Module1
 		RegisterUnloadHandler(t);
 	}
 
-	internal static void hv()
+	internal static void InitializePerProcess()
 	{
 		_initatexit_m();
-		ce = true;
+		initializedPerProcess = true;
 	}
 
 	/// <summary>The module has per-process initialization: its exit list.</summary>
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static bool hs()
+	internal static bool HasPerProcess()
 	{
 		return true;
 	}
 
 	/// <summary>This build has no native initializers.</summary>
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static bool ht()
+	internal static bool HasNative()
 	{
 		return false;
 	}
 
-	internal unsafe static void io()
+	internal unsafe static void UninitializeIfInitialized()
 	{
-		if (ce || cg)
+		if (initializedPerProcess || initializedNative)
 		{
 			UninitializeDefaultDomain(null);
 		}
 	}
 
-	internal unsafe static void jb(object obj)
+	internal unsafe static void CreateLockHandle(object obj)
 	{
 		lockHandle = GCHandle.ToIntPtr(GCHandle.Alloc(obj)).ToPointer();
 	}
 
-	internal static object jc()
+	internal static object GetLockObject()
 	{
 		ValueType handle = GetLockHandle();
 		return (handle == null) ? null : ((GCHandle)handle).Target;
 	}
 
-	internal unsafe static void jd()
+	internal unsafe static void FreeLockHandle()
 	{
 		((GCHandle)GetLockHandle()).Free();
 		lockHandle = null;
@@ -110,7 +110,7 @@ internal partial class Module1
 
 	internal unsafe static void _exit_callback()
 	{
-		RunExitList(ref cp, ref cq, ref co);
+		RunExitList(ref __onexitbegin_m, ref __onexitend_m, ref __exit_list_size);
 	}
 
 	/// <summary>

@@ -24,10 +24,10 @@ internal partial class Module1
 	internal unsafe static HFONT__* hFont;
 
 	/// <summary>The link buttons' procedure before CursorWndProc took their messages.</summary>
-	internal unsafe static void* gz;
+	internal unsafe static void* oldButtonWndProc;
 
 	/// <summary>The hand cursor shown over the link buttons.</summary>
-	internal unsafe static HICON__* ha;
+	internal unsafe static HICON__* hHandCursor;
 
 	/// <summary>Windows keeps these procedures for the whole run, so they must not be collected.</summary>
 	internal unsafe static readonly WNDPROC mainWndProc = WndProc;
@@ -165,11 +165,11 @@ internal partial class Module1
 	{
 		HWND__* button = GetDlgItem(hDlg, (int)id);
 		SetWindowLongA(button, -16, (GetWindowLongA(button, -16) & -16) | 11);
-		gz = SetWindowLongPtrA(button, -4, Marshal.GetFunctionPointerForDelegate(cursorWndProc).ToPointer());
-		if (ha == null)
+		oldButtonWndProc = SetWindowLongPtrA(button, -4, Marshal.GetFunctionPointerForDelegate(cursorWndProc).ToPointer());
+		if (hHandCursor == null)
 		{
 			// 32649 is IDC_HAND.
-			ha = LoadCursorA(null, (sbyte*)32649);
+			hHandCursor = LoadCursorA(null, (sbyte*)32649);
 		}
 	}
 

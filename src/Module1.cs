@@ -417,7 +417,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool InitializationNeeded()
 	{
-		return (hs() && !ce) || (ht() && !cg && __native_startup_state == default(__enative_startup_state));
+		return (HasPerProcess() && !initializedPerProcess) || (HasNative() && !initializedNative && __native_startup_state == default(__enative_startup_state));
 	}
 
 	internal static void ResetIsInitialized()
@@ -458,7 +458,7 @@ internal partial class Module1
 	internal unsafe static void InitializeDefaultAppDomain(b.LanguageSupport* t)
 	{
 		GcRootSet((d*)t, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-		hv();
+		InitializePerProcess();
 	}
 
 	[DebuggerStepThrough]
@@ -475,19 +475,19 @@ internal partial class Module1
 
 	/// <summary>
 	/// Runs the exit callbacks first, then clears the flags. The C runtime is shut down, and its
-	/// startup state reset, only when ck marks that this module started it.
+	/// startup state reset, only when startedCRuntime marks that this module started it.
 	/// </summary>
 	internal static unsafe int UninitializeDefaultDomain(void* cookie)
 	{
 		_exit_callback();
-		ce = false;
-		if (ck)
+		initializedPerProcess = false;
+		if (startedCRuntime)
 		{
 			_cexit();
 			__native_startup_state = default(__enative_startup_state);
-			ck = false;
+			startedCRuntime = false;
 		}
-		cg = false;
+		initializedNative = false;
 		return 0;
 	}
 
@@ -497,16 +497,16 @@ internal partial class Module1
 	{
 		// Runs only once per domain even if raised twice, because the exchange lets only the first
 		// caller through. It also runs only after Initialize has completed. The last module
-		// instance to unload, when ch drops to 0, additionally runs io.
+		// instance to unload, when domainCount drops to 0, additionally runs UninitializeIfInitialized.
 		if (isInitialized != 0 && Interlocked.Exchange(ref isUnloaded, 1) == 0)
 		{
 			// The decrement result is captured before the app exit callbacks run, so the "last one
 			// out" decision is not affected by anything those callbacks do.
-			int num = ((Interlocked.Decrement(ref ch) == 0) ? 1 : 0);
+			int num = ((Interlocked.Decrement(ref domainCount) == 0) ? 1 : 0);
 			_app_exit_callback();
 			if (num != 0)
 			{
-				io();
+				UninitializeIfInitialized();
 			}
 		}
 	}
@@ -520,11 +520,11 @@ internal partial class Module1
 		// ThrowNestedModuleLoadException rather than replacing it.
 		try
 		{
-			int num = ((Interlocked.Decrement(ref ch) == 0) ? 1 : 0);
+			int num = ((Interlocked.Decrement(ref domainCount) == 0) ? 1 : 0);
 			CallAppExitCallbacks();
 			if (num != 0)
 			{
-				io();
+				UninitializeIfInitialized();
 			}
 		}
 		catch (Exception ex)
@@ -541,7 +541,7 @@ internal partial class Module1
 	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
 	internal unsafe static void Initialize(b.LanguageSupport* t)
 	{
-		// flag records whether ch was incremented, so that Cleanup only decrements a count that
+		// flag records whether domainCount was incremented, so that Cleanup only decrements a count that
 		// this call raised.
 		bool flag = false;
 		RuntimeHelpers.PrepareConstrainedRegions();
@@ -556,10 +556,10 @@ internal partial class Module1
 			}
 			finally
 			{
-				Interlocked.Increment(ref ch);
+				Interlocked.Increment(ref domainCount);
 				flag = true;
 			}
-			ik(t);
+			InitializeStages(t);
 		}
 		catch (Exception ex)
 		{
@@ -650,13 +650,13 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool IsLockInitialized()
 	{
-		return jc() != null;
+		return GetLockObject() != null;
 	}
 
 	/// <summary>
 	/// Reference counted. The first caller creates the lock object and resets the count, and every
 	/// caller adds one. Each call must be matched by ReleaseLock, which releases the lock through
-	/// jd when the count returns to 0.
+	/// FreeLockHandle when the count returns to 0.
 	/// </summary>
 	[DebuggerStepThrough]
 	internal unsafe static void InitializeLock()
@@ -665,7 +665,7 @@ internal partial class Module1
 		{
 			object obj = new object();
 			lockHandle = null;
-			jb(obj);
+			CreateLockHandle(obj);
 			lockCount = 0;
 		}
 		lockCount++;
@@ -682,7 +682,7 @@ internal partial class Module1
 		bool result = false;
 		if (IsLockInitialized())
 		{
-			Monitor.Enter(jc());
+			Monitor.Enter(GetLockObject());
 			result = true;
 		}
 		return result;
@@ -695,7 +695,7 @@ internal partial class Module1
 		bool result = false;
 		if (IsLockInitialized())
 		{
-			Monitor.Exit(jc());
+			Monitor.Exit(GetLockObject());
 			result = true;
 		}
 		return result;
@@ -715,7 +715,7 @@ internal partial class Module1
 		lockCount--;
 		if (lockCount == 0)
 		{
-			jd();
+			FreeLockHandle();
 		}
 	}
 
@@ -731,9 +731,9 @@ internal partial class Module1
 		if (EnsureLock())
 		{
 			IntPtr intPtr = Marshal.AllocHGlobal(128);
-			cp = (void**)_encode_pointer(intPtr.ToPointer());
-			cq = cp;
-			co = 32u;
+			__onexitbegin_m = (void**)_encode_pointer(intPtr.ToPointer());
+			__onexitend_m = __onexitbegin_m;
+			__exit_list_size = 32u;
 			result = 1;
 		}
 		return result;
@@ -981,16 +981,16 @@ internal partial class Module1
 	/// <summary>
 	/// Subclass procedure. On 32 (WM_SETCURSOR) it sets the custom cursor and returns without
 	/// calling the previous procedure, so the default cursor does not replace it. All other
-	/// messages go to the saved procedure gz.
+	/// messages go to the saved procedure oldButtonWndProc.
 	/// </summary>
 	internal unsafe static int CursorWndProc(HWND__* hwnd, uint msg, uint wParam, int lParam)
 	{
 		if (msg == 32)
 		{
-			SetCursor(ha);
+			SetCursor(hHandCursor);
 			return 0;
 		}
-		return CallWindowProcA(gz, hwnd, msg, wParam, lParam);
+		return CallWindowProcA(oldButtonWndProc, hwnd, msg, wParam, lParam);
 	}
 
 	internal unsafe static void LoadDefaultFont()

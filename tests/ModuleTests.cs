@@ -28,19 +28,19 @@ public unsafe class ModuleTests
 		Module1.Initialize(&support);
 		Module1.DestroyLanguageSupport(&support);
 		Assert.Equal(1, Module1.isInitialized);
-		Assert.Equal(1, Module1.ch);
-		Assert.Equal(32u, Module1.co);
+		Assert.Equal(1, Module1.domainCount);
+		Assert.Equal(32u, Module1.__exit_list_size);
 		Assert.Equal(32u, Module1.__exit_list_size_app_domain);
-		Add(ref Module1.cq, &ProcessEntry);
+		Add(ref Module1.__onexitend_m, &ProcessEntry);
 		Add(ref Module1.__onexitend_app_domain, &FirstEntry);
 		Add(ref Module1.__onexitend_app_domain, &SecondEntry);
 
 		Module1.OnDomainUnload(null, EventArgs.Empty);
 
 		Assert.Equal(new[] { "second", "first", "process" }, calls);
-		Assert.Equal(0, Module1.ch);
-		Assert.False(Module1.ce);
-		Assert.Equal(0u, Module1.co);
+		Assert.Equal(0, Module1.domainCount);
+		Assert.False(Module1.initializedPerProcess);
+		Assert.Equal(0u, Module1.__exit_list_size);
 		Assert.Equal(0u, Module1.__exit_list_size_app_domain);
 		Assert.False(Module1.IsLockInitialized());
 	}
