@@ -33,7 +33,7 @@ internal partial class Module1
 
 	internal unsafe static int Main()
 	{
-		b.LanguageSupport languageSupport;
+		CrtImplementationDetails.LanguageSupport languageSupport;
 		ConstructLanguageSupport(&languageSupport);
 		try
 		{
@@ -46,13 +46,13 @@ internal partial class Module1
 		return WinMain((HINSTANCE__*)Marshal.GetHINSTANCE(typeof(Module1).Module), null, null, 10);
 	}
 
-	internal unsafe static void InitializeStages(b.LanguageSupport* t)
+	internal unsafe static void InitializeStages(CrtImplementationDetails.LanguageSupport* t)
 	{
 		if (InitializationNeeded())
 		{
 			InitializeDefaultAppDomain(t);
 		}
-		GcRootSet((d*)t, "The C++ module failed to load during appdomain initialization.\n");
+		GcRootSet((gcroot*)t, "The C++ module failed to load during appdomain initialization.\n");
 		_initatexit_app_domain();
 		isInitialized = 1;
 		RegisterUnloadHandler(t);

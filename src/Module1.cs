@@ -13,22 +13,22 @@ internal partial class Module1
 	internal static int isUnloaded;
 
 	[FixedAddressValueType]
-	internal static b.Progress.State vtablesState;
+	internal static CrtImplementationDetails.Progress.State vtablesState;
 
 	[FixedAddressValueType]
 	internal static bool isNativeInitialized;
 
 	[FixedAddressValueType]
-	internal static b.Progress.State nativeState;
+	internal static CrtImplementationDetails.Progress.State nativeState;
 
 	[FixedAddressValueType]
 	internal static int isInitialized;
 
 	[FixedAddressValueType]
-	internal static b.Progress.State perProcessState;
+	internal static CrtImplementationDetails.Progress.State perProcessState;
 
 	[FixedAddressValueType]
-	internal static b.Progress.State perAppDomainState;
+	internal static CrtImplementationDetails.Progress.State perAppDomainState;
 
 	[FixedAddressValueType]
 	internal static uint __exit_list_size_app_domain;
@@ -437,34 +437,34 @@ internal partial class Module1
 
 	internal static void ResetPerProcessState()
 	{
-		perProcessState = default(b.Progress.State);
+		perProcessState = default(CrtImplementationDetails.Progress.State);
 	}
 
 	internal static void ResetNativeState()
 	{
-		nativeState = default(b.Progress.State);
+		nativeState = default(CrtImplementationDetails.Progress.State);
 	}
 
 	internal static void ResetPerAppDomainState()
 	{
-		perAppDomainState = default(b.Progress.State);
+		perAppDomainState = default(CrtImplementationDetails.Progress.State);
 	}
 
 	internal static void ResetVtablesState()
 	{
-		vtablesState = default(b.Progress.State);
+		vtablesState = default(CrtImplementationDetails.Progress.State);
 	}
 
-	internal unsafe static void InitializeDefaultAppDomain(b.LanguageSupport* t)
+	internal unsafe static void InitializeDefaultAppDomain(CrtImplementationDetails.LanguageSupport* t)
 	{
-		GcRootSet((d*)t, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+		GcRootSet((gcroot*)t, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
 		InitializePerProcess();
 	}
 
 	[DebuggerStepThrough]
-	internal unsafe static void RegisterUnloadHandler(b.LanguageSupport* t)
+	internal unsafe static void RegisterUnloadHandler(CrtImplementationDetails.LanguageSupport* t)
 	{
-		GcRootSet((d*)t, "The C++ module failed to load during registration for the unload events.\n");
+		GcRootSet((gcroot*)t, "The C++ module failed to load during registration for the unload events.\n");
 		RegisterModuleUninitializer((EventHandler)OnDomainUnload);
 	}
 
@@ -513,7 +513,7 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
-	internal unsafe static void Cleanup(b.LanguageSupport* t, Exception innerException)
+	internal unsafe static void Cleanup(CrtImplementationDetails.LanguageSupport* t, Exception innerException)
 	{
 		// Undoes the increment made in Initialize when initialization fails. Any exception thrown
 		// during cleanup is reported together with the original failure through
@@ -539,7 +539,7 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
-	internal unsafe static void Initialize(b.LanguageSupport* t)
+	internal unsafe static void Initialize(CrtImplementationDetails.LanguageSupport* t)
 	{
 		// flag records whether domainCount was incremented, so that Cleanup only decrements a count that
 		// this call raised.
@@ -547,7 +547,7 @@ internal partial class Module1
 		RuntimeHelpers.PrepareConstrainedRegions();
 		try
 		{
-			GcRootSet((d*)t, "The C++ module failed to load.\n");
+			GcRootSet((gcroot*)t, "The C++ module failed to load.\n");
 			// The increment and flag set sit in a finally block of a constrained region. This way
 			// they cannot be separated by a thread abort, and the counter and flag always agree.
 			RuntimeHelpers.PrepareConstrainedRegions();
@@ -569,7 +569,7 @@ internal partial class Module1
 			}
 			// The message stored in the GC root describes the stage that failed. It is read back
 			// here so the report names that stage.
-			ThrowModuleLoadException(GcRootGet((d*)t), ex);
+			ThrowModuleLoadException(GcRootGet((gcroot*)t), ex);
 		}
 		catch
 		{
@@ -577,19 +577,19 @@ internal partial class Module1
 			{
 				Cleanup(t, null);
 			}
-			ThrowModuleLoadException(GcRootGet((d*)t), null);
+			ThrowModuleLoadException(GcRootGet((gcroot*)t), null);
 		}
 	}
 
-	internal unsafe static b.LanguageSupport* ConstructLanguageSupport(b.LanguageSupport* t)
+	internal unsafe static CrtImplementationDetails.LanguageSupport* ConstructLanguageSupport(CrtImplementationDetails.LanguageSupport* t)
 	{
-		GcRootCreate((d*)t);
+		GcRootCreate((gcroot*)t);
 		return t;
 	}
 
-	internal unsafe static void DestroyLanguageSupport(b.LanguageSupport* t)
+	internal unsafe static void DestroyLanguageSupport(CrtImplementationDetails.LanguageSupport* t)
 	{
-		GcRootFree((d*)t);
+		GcRootFree((gcroot*)t);
 	}
 
 	/// <summary>
@@ -598,7 +598,7 @@ internal partial class Module1
 	/// zeroes the field.
 	/// </summary>
 	[DebuggerStepThrough]
-	internal unsafe static d* GcRootCreate(d* t)
+	internal unsafe static gcroot* GcRootCreate(gcroot* t)
 	{
 		// The handle starts empty, and GcRootSet later fills in a message string as the target.
 		IntPtr intPtr = GCHandle.ToIntPtr(GCHandle.Alloc(null));
@@ -607,7 +607,7 @@ internal partial class Module1
 	}
 
 	[DebuggerStepThrough]
-	internal unsafe static void GcRootFree(d* t)
+	internal unsafe static void GcRootFree(gcroot* t)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)t);
 		GCHandle gCHandle = (GCHandle)intPtr;
@@ -616,7 +616,7 @@ internal partial class Module1
 	}
 
 	[DebuggerStepThrough]
-	internal unsafe static d* GcRootSet(d* t, string message)
+	internal unsafe static gcroot* GcRootSet(gcroot* t, string message)
 	{
 		// The handle must have come from GcRootCreate and must not yet have been freed.
 		IntPtr intPtr = new IntPtr(*(int*)t);
@@ -625,7 +625,7 @@ internal partial class Module1
 		return t;
 	}
 
-	internal unsafe static string GcRootGet(d* t)
+	internal unsafe static string GcRootGet(gcroot* t)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)t);
 		GCHandle gCHandle = (GCHandle)intPtr;
@@ -759,7 +759,7 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal static ModuleHandle ThisModuleHandle()
 	{
-		return typeof(b.ThisModule).Module.ModuleHandle;
+		return typeof(CrtImplementationDetails.ThisModule).Module.ModuleHandle;
 	}
 
 	/// <summary>

@@ -1,6 +1,6 @@
 // Types that Module1 names and the C++ runtime and windows.h declared: only what the code uses.
 
-namespace b
+namespace CrtImplementationDetails
 {
 	internal static class Progress
 	{
@@ -14,11 +14,11 @@ namespace b
 
 	/// <summary>
 	/// Its first 4 bytes hold the GC-root handle that GcRootCreate, GcRootSet, GcRootGet and
-	/// GcRootFree use through d*.
+	/// GcRootFree use through gcroot*.
 	/// </summary>
 	internal struct LanguageSupport
 	{
-		internal d root;
+		internal gcroot root;
 	}
 
 	internal class ThisModule
@@ -54,7 +54,7 @@ namespace std
 }
 
 /// <summary>The GC root: the handle of a GCHandle, kept as an int.</summary>
-internal struct d
+internal struct gcroot
 {
 	internal int handle;
 }

@@ -23,7 +23,7 @@ public unsafe class ModuleTests
 	[Fact]
 	public void ModuleStartsAndUnloadsRunningBothExitListsNewestFirst()
 	{
-		b.LanguageSupport support;
+		CrtImplementationDetails.LanguageSupport support;
 		Module1.ConstructLanguageSupport(&support);
 		Module1.Initialize(&support);
 		Module1.DestroyLanguageSupport(&support);
