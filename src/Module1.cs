@@ -465,7 +465,7 @@ internal partial class Module1
 	internal unsafe static void RegisterUnloadHandler(CrtImplementationDetails.LanguageSupport* t)
 	{
 		GcRootSet((gcroot*)t, "The C++ module failed to load during registration for the unload events.\n");
-		RegisterModuleUninitializer((EventHandler)OnDomainUnload);
+		RegisterModuleUninitializer(OnDomainUnload);
 	}
 
 	internal static void CallAppExitCallbacks()
@@ -502,9 +502,9 @@ internal partial class Module1
 		{
 			// The decrement result is captured before the app exit callbacks run, so the "last one
 			// out" decision is not affected by anything those callbacks do.
-			int num = ((Interlocked.Decrement(ref domainCount) == 0) ? 1 : 0);
+			bool last = Interlocked.Decrement(ref domainCount) == 0;
 			_app_exit_callback();
-			if (num != 0)
+			if (last)
 			{
 				UninitializeIfInitialized();
 			}
@@ -520,9 +520,9 @@ internal partial class Module1
 		// ThrowNestedModuleLoadException rather than replacing it.
 		try
 		{
-			int num = ((Interlocked.Decrement(ref domainCount) == 0) ? 1 : 0);
+			bool last = Interlocked.Decrement(ref domainCount) == 0;
 			CallAppExitCallbacks();
-			if (num != 0)
+			if (last)
 			{
 				UninitializeIfInitialized();
 			}
@@ -641,7 +641,7 @@ internal partial class Module1
 		if (lockHandle != null)
 		{
 			IntPtr handle = new IntPtr(lockHandle);
-			return (ValueType)GCHandle.FromIntPtr(handle);
+			return GCHandle.FromIntPtr(handle);
 		}
 		return null;
 	}
@@ -789,7 +789,7 @@ internal partial class Module1
 			InitURLButton(hDlg, 6002u, 0);
 			return 1;
 		case 273:
-			int num2 = (int)((ushort)wParam);
+			int num2 = (ushort)wParam;
 			// The high word of wParam must be 0 (a button click or menu command) and the control
 			// id must be at most 6002. Notifications and larger ids fall through to return 0.
 			if ((ushort)(wParam >> 16) == 0 && num2 <= 6002)
@@ -952,7 +952,7 @@ internal partial class Module1
 			PercentageTick = 0;
 		}
 		// 1026 is PBM_SETPOS on progress control 7020.
-		SendDlgItemMessageA(hwndMain, 7020, 1026u, (uint)(double)num, 0);
+		SendDlgItemMessageA(hwndMain, 7020, 1026u, (uint)num, 0);
 	}
 
 	/// <summary>
